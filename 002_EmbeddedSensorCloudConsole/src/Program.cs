@@ -32,6 +32,8 @@ namespace EmbeddedSensorCloud.Console
             serverCore = new ServerCore(clientListener_NewClient);
             serverCore.ServerStatusChanged += ChangeLogState;
 
+            System.Console.CancelKeyPress += Console_CancelKeyPress;
+
             List<CommandBase> cli = new List<CommandBase>();
 
             // The handler is attached to a static event, so it receives log messages from every
@@ -120,7 +122,7 @@ namespace EmbeddedSensorCloud.Console
                 // column 0 first and the prompt is written again afterwards; other loggers get the
                 // line unchanged.
                 if (l is ConsoleLog)
-                    System.Console.SetCursorPosition(0, System.Console.CursorTop);
+                    System.Console.Write("\r");
 
                 l.WriteLine(message);
 

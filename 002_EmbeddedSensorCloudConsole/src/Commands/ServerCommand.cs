@@ -58,6 +58,9 @@ namespace EmbeddedSensorCloud.Console.Commands {
                 catch (ServerException e) {
                     RaiseLogged(e.ToString());
                 }
+                catch (ArgumentOutOfRangeException e) {
+                    RaiseLogged(e.Message);
+                }
             }
             else if (param[0] == "off") {
                 try {
@@ -114,7 +117,7 @@ namespace EmbeddedSensorCloud.Console.Commands {
             get {
                 // Only the first word is constrained; the optional ip and port after "on" are
                 // parsed leniently in execute.
-                return "(on|off)";
+                return "(on( .+)?|off)";
             }
         }
     }

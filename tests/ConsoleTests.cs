@@ -1,0 +1,126 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Http;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using Xunit;
+
+namespace EmbeddedSensorCloud.Tests
+{
+	/// <summary>
+	/// Runs the built console as its own process, with a file of commands as its argument.
+	/// </summary>
+	public class ConsoleTests
+	{
+		private readonly StringBuilder output = new StringBuilder();
+
+		private Process Start(params string[] commands)
+		{
+			string file = Path.Combine(Built.NewFolder(), "commands.txt");
+			File.WriteAllLines(file, commands);
+			var start = new ProcessStartInfo("dotnet")
+			{
+				RedirectStandardInput = true,
+				RedirectStandardOutput = true,
+				UseShellExecute = false
+			};
+			start.ArgumentList.Add(Built.Assembly("002_EmbeddedSensorCloudConsole", "EmbeddedSensorCloud.Console"));
+			start.ArgumentList.Add(file);
+			var console = Process.Start(start);
+			console.OutputDataReceived += (sender, e) => { lock (output) { output.AppendLine(e.Data); } };
+			console.BeginOutputReadLine();
+			return console;
+		}
+
+		private void WaitFor(string text)
+		{
+			var watch = Stopwatch.StartNew();
+			while (!Output.Contains(text))
+			{
+				Assert.True(watch.Elapsed < TimeSpan.FromSeconds(30), "No '" + text + "' in: " + Output);
+				Thread.Sleep(50);
+			}
+		}
+
+		private string Output
+		{
+			get { lock (output) { return output.ToString(); } }
+		}
+
+		private static void Exited(Process console)
+		{
+			Assert.True(console.WaitForExit(10000), "The console did not exit.");
+			Assert.Equal(0, console.ExitCode);
+		}
+
+		[Fact]
+		public async Task ServesStaticFilesLogsToAFileAndExits()
+		{
+			string www = Built.NewFolder();
+			File.WriteAllText(Path.Combine(www, "index.html"), "<h1>index</h1>");
+			File.WriteAllText(Path.Combine(www, "style.css"), "body { }");
+			string log = Path.Combine(Built.NewFolder(), "server.log");
+			int port = Built.FreePort();
+
+			using (var console = Start(
+				"logfile on " + log,
+				"server on 127.0.0.1 " + port,
+				"plugin load " + Built.Assembly("006_EmbeddedSensorCloudPluginStaticF", "EmbeddedSensorCloud.Plugin.StaticFile") + " " + www))
+			{
+				try
+				{
+					WaitFor("Plugin 'EmbeddedSensorCloud.Plugin.StaticFile' v1.0.0.0 added.");
+					using (var client = new HttpClient { BaseAddress = new Uri("http://127.0.0.1:" + port) })
+					{
+						var file = await client.GetAsync("/style.css");
+						Assert.Equal(HttpStatusCode.OK, file.StatusCode);
+						Assert.Equal("text/css", file.Content.Headers.ContentType.MediaType);
+						Assert.Equal("body { }", await file.Content.ReadAsStringAsync());
+
+						Assert.Equal("<h1>index</h1>", await client.GetStringAsync("/"));
+						Assert.Equal(HttpStatusCode.NotFound, (await client.GetAsync("/missing.html")).StatusCode);
+					}
+
+					console.StandardInput.WriteLine("bogus");
+					WaitFor("Unknown command. Available commands:" + Environment.NewLine + "   logfile [on <filepath>] [off]  Enable or disable file logging.");
+					console.StandardInput.WriteLine("exit");
+					Exited(console);
+				}
+				finally
+				{
+					if (!console.HasExited) { console.Kill(); }
+				}
+			}
+
+			string logged = File.ReadAllText(log);
+			Assert.Contains("Server started listening on 127.0.0.1:" + port + ".", logged);
+			foreach (string step in new[] { "Client connected on Endpoint 127.0.0.1:", "Request /style.css parsed.",
+				"Plugin 'EmbeddedSensorCloud.Plugin.StaticFile' v1.0.0.0 executed.", "Response sent", "Client closed on Endpoint 127.0.0.1:" })
+			{
+				Assert.Matches(@"\d\d:\d\d:\d\d - " + System.Text.RegularExpressions.Regex.Escape(step), logged);
+			}
+		}
+
+		[Fact]
+		public void CtrlCStopsTheServerAndExits()
+		{
+			int port = Built.FreePort();
+			using (var console = Start("server on 127.0.0.1 " + port))
+			{
+				try
+				{
+					WaitFor("Server started listening");
+					Process.Start("kill", "-INT " + console.Id).WaitForExit();
+					Exited(console);
+				}
+				finally
+				{
+					if (!console.HasExited) { console.Kill(); }
+				}
+			}
+		}
+	}
+}
