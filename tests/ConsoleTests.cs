@@ -29,6 +29,8 @@ namespace EmbeddedSensorCloud.Tests
 			};
 			start.ArgumentList.Add(Built.Assembly("002_EmbeddedSensorCloudConsole", "EmbeddedSensorCloud.Console"));
 			start.ArgumentList.Add(file);
+			// The Navigation plug-in finds no map file in this home folder.
+			start.Environment["HOME"] = Built.NewFolder();
 			var console = Process.Start(start);
 			console.OutputDataReceived += (sender, e) => { lock (output) { output.AppendLine(e.Data); } };
 			console.BeginOutputReadLine();
@@ -57,22 +59,24 @@ namespace EmbeddedSensorCloud.Tests
 		}
 
 		[Fact]
-		public async Task ServesStaticFilesLogsToAFileAndExits()
+		public async Task ServesThroughThePluginsLogsToAFileAndExits()
 		{
 			string www = Built.NewFolder();
 			File.WriteAllText(Path.Combine(www, "index.html"), "<h1>index</h1>");
 			File.WriteAllText(Path.Combine(www, "style.css"), "body { }");
+			File.WriteAllText(Path.Combine(www, "Navi.html"), "claimed by both plug-ins");
 			string log = Path.Combine(Built.NewFolder(), "server.log");
 			int port = Built.FreePort();
 
 			using (var console = Start(
 				"logfile on " + log,
 				"server on 127.0.0.1 " + port,
-				"plugin load " + Built.Assembly("006_EmbeddedSensorCloudPluginStaticF", "EmbeddedSensorCloud.Plugin.StaticFile") + " " + www))
+				"plugin load " + Built.Assembly("006_EmbeddedSensorCloudPluginStaticF", "EmbeddedSensorCloud.Plugin.StaticFile") + " " + www,
+				"plugin load " + Built.Assembly("005_EmbeddedSensorCloudPluginNavigat", "EmbeddedSensorCloud.Plugin.Navigation")))
 			{
 				try
 				{
-					WaitFor("Plugin 'EmbeddedSensorCloud.Plugin.StaticFile' v1.0.0.0 added.");
+					WaitFor("Plugin 'EmbeddedSensorCloud.Plugin.Navigation' v1.0.0.0 added.");
 					using (var client = new HttpClient { BaseAddress = new Uri("http://127.0.0.1:" + port) })
 					{
 						var file = await client.GetAsync("/style.css");
@@ -82,6 +86,8 @@ namespace EmbeddedSensorCloud.Tests
 
 						Assert.Equal("<h1>index</h1>", await client.GetStringAsync("/"));
 						Assert.Equal(HttpStatusCode.NotFound, (await client.GetAsync("/missing.html")).StatusCode);
+						Assert.Equal(HttpStatusCode.InternalServerError, (await client.GetAsync("/Navi.html")).StatusCode);
+						Assert.Equal(HttpStatusCode.InternalServerError, (await client.GetAsync("/Navi/reload")).StatusCode);
 					}
 
 					console.StandardInput.WriteLine("bogus");

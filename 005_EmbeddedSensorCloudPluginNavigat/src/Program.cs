@@ -34,7 +34,7 @@ namespace EmbeddedSensorCloud.Plugin.Navigation
                     body=body.Replace("@@data@@","Enter a street to search for...");
                     break;
                 case RequestType.Search:
-                    
+                    body = body.Replace("@@data@@", this.SearchStreet(request.Args["street"]));
                     break;
                 case RequestType.Reload:
                     body = body.Replace("@@data@@", this.ReloadXMLFile());
@@ -50,12 +50,11 @@ namespace EmbeddedSensorCloud.Plugin.Navigation
 
         private string ReloadXMLFile()
         {
-            var path = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal) + "\\FH\\test.xml";
             // A fresh builder per reload keeps names from an earlier reload out of this page.
             this.saxAnswer=new StringBuilder();
             // Create throws FileNotFoundException when the file is absent, and nothing here
             // catches it.
-            SaxParser saxDocumentHandler = SaxParser.Create(path);
+            SaxParser saxDocumentHandler = SaxParser.Create(XMLFilePath);
             saxDocumentHandler.StartElement = StartElement;
             // Parsing runs on this thread by default, so every StartElement callback has run
             // before the text is read back.
@@ -67,6 +66,71 @@ namespace EmbeddedSensorCloud.Plugin.Navigation
         private void StartElement(string name, IDictionary<string,string> attributes)
         {
             this.saxAnswer.Append(name+"<br />");
+        }
+
+        /// <summary>
+        /// The map file, FH/test.xml in the home folder.
+        /// </summary>
+        private static string XMLFilePath
+        {
+            get { return Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.UserProfile), "FH", "test.xml"); }
+        }
+
+        private string SearchStreet(string street)
+        {
+            this.searchedStreet = street;
+            this.cities = new List<string>();
+            SaxParser saxDocumentHandler = SaxParser.Create(XMLFilePath);
+            saxDocumentHandler.StartElement = SearchStartElement;
+            saxDocumentHandler.EndElement = SearchEndElement;
+            saxDocumentHandler.StartParsing();
+
+            if (this.cities.Count == 0)
+            {
+                return "No city has this street.<br />";
+            }
+            var answer = new StringBuilder();
+            foreach (string city in this.cities)
+            {
+                answer.Append(city + "<br />");
+            }
+            return answer.ToString();
+        }
+
+        private string searchedStreet;
+        private string elementStreet;
+        private string elementCity;
+        private List<string> cities;
+        private void SearchStartElement(string name, IDictionary<string,string> attributes)
+        {
+            // A node or way holds its address in tag children, such as
+            // <tag k="addr:street" v="Hauptstraße"/>; a new one starts without an address.
+            if (name == "node" || name == "way")
+            {
+                this.elementStreet = null;
+                this.elementCity = null;
+            }
+            else if (name == "tag" && attributes.ContainsKey("k") && attributes.ContainsKey("v"))
+            {
+                if (attributes["k"] == "addr:street")
+                {
+                    this.elementStreet = attributes["v"];
+                }
+                else if (attributes["k"] == "addr:city")
+                {
+                    this.elementCity = attributes["v"];
+                }
+            }
+        }
+
+        private void SearchEndElement(string name)
+        {
+            if ((name == "node" || name == "way") && this.elementCity != null
+                && string.Equals(this.elementStreet, this.searchedStreet, StringComparison.OrdinalIgnoreCase)
+                && !this.cities.Contains(this.elementCity))
+            {
+                this.cities.Add(this.elementCity);
+            }
         }
 
         private RequestType CheckURL(string url,Dictionary<string,string> args)
