@@ -1,9 +1,11 @@
 using System;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Net;
 using System.Net.Http;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
 using Xunit;
@@ -67,16 +69,18 @@ namespace EmbeddedSensorCloud.Tests
 			File.WriteAllText(Path.Combine(www, "Navi.html"), "claimed by both plug-ins");
 			string log = Path.Combine(Built.NewFolder(), "server.log");
 			int port = Built.FreePort();
+			DateTime loading = DateTime.Now;
 
 			using (var console = Start(
 				"logfile on " + log,
 				"server on 127.0.0.1 " + port,
 				"plugin load " + Built.Assembly("006_EmbeddedSensorCloudPluginStaticF", "EmbeddedSensorCloud.Plugin.StaticFile") + " " + www,
-				"plugin load " + Built.Assembly("005_EmbeddedSensorCloudPluginNavigat", "EmbeddedSensorCloud.Plugin.Navigation")))
+				"plugin load " + Built.Assembly("005_EmbeddedSensorCloudPluginNavigat", "EmbeddedSensorCloud.Plugin.Navigation"),
+				"plugin load " + Built.Assembly("007_EmbeddedSensorCloudPluginTempera", "EmbeddedSensorCloud.Plugin.Temperature") + " " + TemperatureTests.Arguments))
 			{
 				try
 				{
-					WaitFor("Plugin 'EmbeddedSensorCloud.Plugin.Navigation' v1.0.0.0 added.");
+					WaitFor("Plugin 'EmbeddedSensorCloud.Plugin.Temperature' v1.0.0.0 added.");
 					using (var client = new HttpClient { BaseAddress = new Uri("http://127.0.0.1:" + port) })
 					{
 						var file = await client.GetAsync("/style.css");
@@ -88,6 +92,11 @@ namespace EmbeddedSensorCloud.Tests
 						Assert.Equal(HttpStatusCode.NotFound, (await client.GetAsync("/missing.html")).StatusCode);
 						Assert.Equal(HttpStatusCode.InternalServerError, (await client.GetAsync("/Navi.html")).StatusCode);
 						Assert.Equal(HttpStatusCode.InternalServerError, (await client.GetAsync("/Navi/reload")).StatusCode);
+
+						// The timer wrote its first reading when the plug-in was loaded.
+						var newest = Regex.Match(await client.GetStringAsync("/GetTemperature"), @"<li><b>([0-9.: ]+):</b>");
+						Assert.True(newest.Success);
+						Assert.True(DateTime.ParseExact(newest.Groups[1].Value, "dd.MM.yyyy HH:mm:ss", CultureInfo.InvariantCulture) >= loading.AddSeconds(-1));
 					}
 
 					console.StandardInput.WriteLine("bogus");
@@ -106,7 +115,7 @@ namespace EmbeddedSensorCloud.Tests
 			foreach (string step in new[] { "Client connected on Endpoint 127.0.0.1:", "Request /style.css parsed.",
 				"Plugin 'EmbeddedSensorCloud.Plugin.StaticFile' v1.0.0.0 executed.", "Response sent", "Client closed on Endpoint 127.0.0.1:" })
 			{
-				Assert.Matches(@"\d\d:\d\d:\d\d - " + System.Text.RegularExpressions.Regex.Escape(step), logged);
+				Assert.Matches(@"\d\d:\d\d:\d\d - " + Regex.Escape(step), logged);
 			}
 		}
 

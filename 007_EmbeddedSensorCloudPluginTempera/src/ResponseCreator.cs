@@ -156,13 +156,12 @@ namespace EmbeddedSensorCloud.Plugin.Temperature {
 
             switch(yearMonthDayParts.Length) {
                 case 1:
-                    // The year end is midnight of 31 December, and the month end is midnight of
-                    // its last day. Readings later on that final day fall outside the BETWEEN
-                    // range; only the day case reaches 23:59:59.999.
-                    dateTo = new DateTime(dateTo.Year, 12, 31);
+                    // The year, month and day each end at 23:59:59.999 of their last day, so
+                    // that BETWEEN takes in all readings of that day.
+                    dateTo = new DateTime(dateTo.Year, 12, 31, 23, 59, 59, 999);
                     break;
                 case 2:
-                    dateTo = new DateTime(dateTo.Year, dateTo.Month, DateTime.DaysInMonth(dateTo.Year, dateTo.Month));
+                    dateTo = new DateTime(dateTo.Year, dateTo.Month, DateTime.DaysInMonth(dateTo.Year, dateTo.Month), 23, 59, 59, 999);
                     break;
                 case 3:
                     dateTo = new DateTime(dateTo.Year, dateTo.Month, dateTo.Day, 23, 59, 59, 999);

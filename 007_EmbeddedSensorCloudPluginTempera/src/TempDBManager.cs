@@ -64,8 +64,8 @@ namespace EmbeddedSensorCloud.Plugin.Temperature {
                 // since every query orders and filters by it.
                 string insertQuery = string.Format("INSERT INTO `{0}`(`Temperature`) VALUES (@temperature);", _TemperatureTable);
                 var cmd = new MySqlCommand(insertQuery, conn);
-                cmd.Prepare();
                 cmd.Parameters.AddWithValue("@temperature", temperatureValue);
+                cmd.Prepare();
 
                 return cmd.ExecuteNonQuery();
             }
@@ -81,8 +81,8 @@ namespace EmbeddedSensorCloud.Plugin.Temperature {
                 var cmd = new MySqlCommand();
                 cmd.Connection = conn;
                 cmd.CommandText = string.Format("INSERT INTO `{0}`(`Temperature`) VALUES (@temperature);", _TemperatureTable);
-                cmd.Prepare();
                 cmd.Parameters.Add("@temperature", MySqlDbType.Float);
+                cmd.Prepare();
 
                 int affectedRows = 0, totalAffectedRows = 0;
                 float temp;
@@ -144,10 +144,10 @@ namespace EmbeddedSensorCloud.Plugin.Temperature {
                 // ResponseCreator.CreateNewNodes.
                 string selectString = string.Format("SELECT `CaptureDate`, `Temperature` FROM `{0}` WHERE `CaptureDate` BETWEEN @fromDate AND @toDate ORDER BY `CaptureDate`;", _TemperatureTable);
                 var cmd = new MySqlCommand(selectString, conn);
-                cmd.Prepare();
 
                 cmd.Parameters.AddWithValue("@fromDate", fromDate);
                 cmd.Parameters.AddWithValue("@toDate", toDate);
+                cmd.Prepare();
                 using (MySqlDataReader reader = cmd.ExecuteReader()) {
                     while (reader.Read()) {
                         var tempData = new TemperatureData();
@@ -181,10 +181,10 @@ namespace EmbeddedSensorCloud.Plugin.Temperature {
                 // Newest first, so page 1 always holds the latest readings.
                 string selectString = string.Format("SELECT `CaptureDate`, `Temperature` FROM `{0}` ORDER BY `CaptureDate` DESC LIMIT @start, @count;", _TemperatureTable);
                 var cmd = new MySqlCommand(selectString, conn);
-                cmd.Prepare();
 
                 cmd.Parameters.AddWithValue("@start", pageStart);
                 cmd.Parameters.AddWithValue("@count", limit);
+                cmd.Prepare();
                 using (MySqlDataReader reader = cmd.ExecuteReader()) {
                     while (reader.Read()) {
                         var data = new TemperatureData();
