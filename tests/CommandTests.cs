@@ -104,6 +104,7 @@ namespace EmbeddedSensorCloud.Tests
 			var command = new ServerCommand(new ServerCore(null));
 			int port = Built.FreePort();
 
+			Assert.StartsWith("Starting server failed", Run(command, "server on 192.0.2.1 " + port));
 			Assert.Equal("Server is not listening", Run(command, "server off"));
 			Assert.Contains("Port must be between [1, 65535]", Run(command, "server on 127.0.0.1 70000"));
 			Assert.Equal("Wrong ip address. Using default ip: 0.0.0.0" + Environment.NewLine + "Server started listening on 0.0.0.0:" + port + ".",

@@ -119,15 +119,16 @@ namespace EmbeddedSensorCloud.Tests
 			}
 		}
 
-		[Fact]
-		public void CtrlCStopsTheServerAndExits()
+		[Theory]
+		[InlineData(true)]
+		[InlineData(false)]
+		public void CtrlCStopsTheServerAndExits(bool listening)
 		{
-			int port = Built.FreePort();
-			using (var console = Start("server on 127.0.0.1 " + port))
+			using (var console = Start(listening ? "server on 127.0.0.1 " + Built.FreePort() : "server off"))
 			{
 				try
 				{
-					WaitFor("Server started listening");
+					WaitFor(listening ? "Server started listening" : "Server is not listening");
 					Process.Start("kill", "-INT " + console.Id).WaitForExit();
 					Exited(console);
 				}

@@ -40,7 +40,7 @@ namespace EmbeddedSensorCloud.Tests
 		[Fact]
 		public void ParseReadsTheRequestLineHeadersAndQuery()
 		{
-			var request = Parse("get /Navi?street=Haupt%20Stra%C3%9Fe&x=1 HTTP/1.1\r\nHost: localhost\r\nAccept:  text/html\r\n\r\n");
+			var request = Parse("get /Navi?street=Haupt%20Stra%C3%9Fe&flag&x=1 HTTP/1.1\r\nHost: localhost\r\nAccept:  text/html\r\n\r\n");
 
 			Assert.Equal("GET", request.Method);
 			Assert.Equal("/Navi", request.Url);
@@ -82,6 +82,32 @@ namespace EmbeddedSensorCloud.Tests
 				server.Stop();
 			}
 			Assert.False(server.Listening);
+		}
+
+		[Fact]
+		public void AFailingClientActionClosesOnlyThatClient()
+		{
+			var server = new ServerCore((stream, request) => { throw new IOException("The client has gone."); });
+			int port = Built.FreePort();
+			server.Start(IPAddress.Loopback, port);
+			try
+			{
+				for (int client = 0; client < 2; client++)
+				{
+					using (var connection = new TcpClient())
+					{
+						connection.Connect(IPAddress.Loopback, port);
+						connection.ReceiveTimeout = 10000;
+						byte[] bytes = Encoding.UTF8.GetBytes("GET / HTTP/1.1\r\n\r\n");
+						connection.GetStream().Write(bytes, 0, bytes.Length);
+						Assert.Equal(0, connection.GetStream().Read(new byte[1], 0, 1));
+					}
+				}
+			}
+			finally
+			{
+				server.Stop();
+			}
 		}
 
 		[Fact]

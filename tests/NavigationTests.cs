@@ -72,5 +72,19 @@ namespace EmbeddedSensorCloud.Tests
 				Environment.SetEnvironmentVariable("HOME", oldHome);
 			}
 		}
+
+		[Fact]
+		public void TheParserEndsASelfClosingElement()
+		{
+			string file = Path.Combine(Built.NewFolder(), "map.xml");
+			File.WriteAllText(file, "<osm><node id=\"2\"/><way><nd ref=\"2\"/></way></osm>");
+			var events = new List<string>();
+			var parser = Plugin.Navigation.SaxParser.Create(file);
+			parser.StartElement = (name, attributes) => events.Add("<" + name);
+			parser.EndElement = name => events.Add(name + ">");
+			parser.StartParsing();
+
+			Assert.Equal(new[] { "<osm", "<node", "node>", "<way", "<nd", "nd>", "way>", "osm>" }, events);
+		}
 	}
 }

@@ -125,6 +125,15 @@ namespace EmbeddedSensorCloud.Tests
 		}
 
 		[Fact]
+		public void InsertDataWritesEachValueOfAList()
+		{
+			var database = new Plugin.Temperature.TempDBManager("localhost", "SWE_Temperature", Table, "sensorcloud", "sensorcloud");
+
+			Assert.Equal(2, database.InsertData(new List<float> { 1.5f, 2.5f }));
+			Assert.Equal(25, database.GetTempDataCount());
+		}
+
+		[Fact]
 		public void OtherUrlsAreRefused()
 		{
 			Assert.Equal("<h2>Wrong Temperature-URL</h2>", Body("/GetTemperature/2020/3"));

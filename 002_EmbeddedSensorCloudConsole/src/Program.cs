@@ -62,9 +62,9 @@ namespace EmbeddedSensorCloud.Console
                 foreach (string c in commands)
                     ReadCommand(cli, c);
             }
-            while (true)
+            // ReadLine gives null at the end of the input, which ends the console.
+            while ((command = System.Console.ReadLine()) != null)
             {
-                command = System.Console.ReadLine();
                 ReadCommand(cli, command);
             }
         }
@@ -132,11 +132,12 @@ namespace EmbeddedSensorCloud.Console
         }
 
         /// <summary>
-        /// Stops the server before exiting the process.
+        /// Stops the server, if it is listening, before exiting the process.
         /// </summary>
         private static void Console_CancelKeyPress(object sender, ConsoleCancelEventArgs e)
         {
-            serverCore.Stop();
+            if (serverCore.Listening)
+                serverCore.Stop();
             Environment.Exit(0);
         }
 

@@ -21,6 +21,11 @@ namespace EmbeddedSensorCloud.HTTP
 					foreach (var argumentName in arrayUrlArguments)
 					{
 						var argumentNameString = (string)argumentName;
+						// A word without "=" has no name, and is left out.
+						if (argumentNameString == null)
+						{
+							continue;
+						}
 						arguments.Add(argumentNameString, arrayUrlArguments[argumentNameString]);
 					}
 				}

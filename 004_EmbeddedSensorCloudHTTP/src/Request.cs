@@ -83,7 +83,7 @@ namespace EmbeddedSensorCloud.HTTP
 						data.Append(buffer, 0, read);
 						remaining -= read;
 					}
-					argsUrl += "?" + data.ToString();
+					argsUrl += (argsUrl.Contains("?") ? "&" : "?") + data.ToString();
 				}
 			}
 

@@ -107,9 +107,10 @@ namespace EmbeddedSensorCloud.Plugin.Navigation
                                 reader.MoveToElement();
                             }
 
-                            // A self-closing element such as <a/> reaches this case but produces
-                            // no EndElement node, so it gets no EndElement callback.
+                            // A self-closing element such as <a/> produces no EndElement node, so
+                            // its EndElement callback is fired here.
                             this.StartElement_Fire(reader.Name, attributes);
+                            if (reader.IsEmptyElement) this.EndElement_Fire(reader.Name);
                             break;
 
                         case XmlNodeType.EndElement:

@@ -69,9 +69,8 @@ namespace EmbeddedSensorCloud.Plugin.Temperature {
         public string GetPageNumbers() {
             int dataCount = _Database.GetTempDataCount();
             // Pads the count up to a full page. With 23 rows: 10 - 3 = 7 empty slots, (23 + 7) /
-            // 10 = 3 pages. With an exact multiple such as 20 rows, 10 - 0 = 10 is added, giving 3
-            // rather than 2.
-            int emptyEntries = ENTRIES_PER_PAGE - (dataCount % ENTRIES_PER_PAGE);
+            // 10 = 3 pages. An exact multiple such as 20 rows, or no rows, gets no empty slots.
+            int emptyEntries = (ENTRIES_PER_PAGE - (dataCount % ENTRIES_PER_PAGE)) % ENTRIES_PER_PAGE;
             int numberOfPages = (dataCount + emptyEntries) / ENTRIES_PER_PAGE;
 
             var htmlResponse = new StringBuilder();

@@ -88,9 +88,7 @@ namespace EmbeddedSensorCloud.Plugin.Temperature {
                 float temp;
                 foreach (float tempVal in temperatureValues) {
                     temp = (float)tempVal;
-                    // The lookup uses the name without "@", while the parameter was added as
-                    // "@temperature".
-                    cmd.Parameters["temperature"].Value = temp;
+                    cmd.Parameters["@temperature"].Value = temp;
 
                     affectedRows = cmd.ExecuteNonQuery();
                     if (affectedRows > 0) {
@@ -208,8 +206,8 @@ namespace EmbeddedSensorCloud.Plugin.Temperature {
                 string countString = string.Format("SELECT COUNT(ID) FROM {0};", _TemperatureTable);
                 var cmd = new MySqlCommand(countString, conn);
                 using (MySqlDataReader reader = cmd.ExecuteReader()) {
-                    // Stays -1 if the query returns no row. GetPageNumbers then computes -1 + 10 -
-                    // (-1 % 10) = 10, which is 1 page.
+                    // Stays -1 if the query returns no row. GetPageNumbers then computes (-1 + 1) /
+                    // 10 = 0 pages.
                     int totalEntries = -1;
                     while (reader.Read()) {
                         totalEntries = reader.GetInt32(0);

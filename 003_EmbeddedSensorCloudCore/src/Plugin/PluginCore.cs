@@ -18,9 +18,10 @@ namespace EmbeddedSensorCloud.Core.Plugin
 		private readonly HashSet<AvailablePlugin> plugins;
 
 		/// <summary>
-		/// Collection of plugins.
+		/// Collection of plugins: a copy taken under the lock, since requests read it on pool
+		/// threads while the console adds and removes plugins.
 		/// </summary>
-		public IEnumerable<AvailablePlugin> Plugins { get { return plugins; } }
+		public IEnumerable<AvailablePlugin> Plugins { get { lock (plugins) { return plugins.ToList(); } } }
 
 		/// <summary>
 		/// Constructor.
@@ -127,7 +128,7 @@ namespace EmbeddedSensorCloud.Core.Plugin
 
 					// Create AvailablePlugin and return it
 					var availablePlugin = new AvailablePlugin(type, path, cPlugin, name, version);
-					plugins.Add(availablePlugin);
+					lock (plugins) { plugins.Add(availablePlugin); }
 					return availablePlugin;
 				}
 			}
@@ -144,7 +145,7 @@ namespace EmbeddedSensorCloud.Core.Plugin
 				throw new ArgumentException("Plugin cannot be null");
 			}
 
-			return plugins.Remove(plugin);
+			lock (plugins) { return plugins.Remove(plugin); }
 		}
 
 		/// <summary>
@@ -175,9 +176,12 @@ namespace EmbeddedSensorCloud.Core.Plugin
 		/// <returns>Count</returns>
 		public int ClearPlugins()
 		{
-			var count = plugins.Count;
-			plugins.Clear();
-			return count;
+			lock (plugins)
+			{
+				var count = plugins.Count;
+				plugins.Clear();
+				return count;
+			}
 		}
 		
 		private string GetAssemblyTitle(Assembly assembly)
@@ -191,9 +195,8 @@ namespace EmbeddedSensorCloud.Core.Plugin
 					return titleAttribute.Title;
 				}
 			}
-			// Falls back to the executing assembly's file name, not the plugin's, when the title
-			// is missing or blank.
-			return Path.GetFileNameWithoutExtension(Assembly.GetExecutingAssembly().CodeBase);
+			// Falls back to the plugin assembly's own name when the title is missing or blank.
+			return assembly.GetName().Name;
 		}
 	}
 }

@@ -74,36 +74,52 @@ namespace EmbeddedSensorCloud.Core.Server
 			}
 			catch (Exception)
 			{
-				// After Stop, EndAcceptTcpClient throws, which ends the accept loop quietly.
+				// After Stop, EndAcceptTcpClient or the next BeginAcceptTcpClient throws, which ends
+				// the accept loop quietly; a client accepted just before is closed.
+				if (tcpClient != null)
+				{
+					tcpClient.Close();
+				}
 				return;
 			}
-			// RemoteEndPoint is read before Close because it is unavailable afterwards.
-			ChangeStatus(new ClientOpenedEventArgs(tcpClient.Client.RemoteEndPoint));
-
-			if (tcpClient.Client.Connected)
+			try
 			{
-				Request request = null;
-				try
-				{
-					// Parsing blocks on the stream until the request is read.
-					request = Request.Parse(tcpClient.GetStream());
-				}
-				catch (Exception e)
-				{
-					ChangeStatus(new RequestParsingFailedEventArgs(e.ToString()));
-					tcpClient.Close();
-					return;
-				}
-				ChangeStatus(new RequestParsedEventArgs(request.Url));
+				// RemoteEndPoint is read before Close because it is unavailable afterwards.
+				ChangeStatus(new ClientOpenedEventArgs(tcpClient.Client.RemoteEndPoint));
 
-				if (newClientAction != null)
+				if (tcpClient.Client.Connected)
 				{
-					newClientAction(tcpClient.GetStream(), request);
+					Request request = null;
+					try
+					{
+						// Parsing blocks on the stream until the request is read.
+						request = Request.Parse(tcpClient.GetStream());
+					}
+					catch (Exception e)
+					{
+						ChangeStatus(new RequestParsingFailedEventArgs(e.ToString()));
+						tcpClient.Close();
+						return;
+					}
+					ChangeStatus(new RequestParsedEventArgs(request.Url));
+
+					if (newClientAction != null)
+					{
+						newClientAction(tcpClient.GetStream(), request);
+					}
 				}
+
+				ChangeStatus(new ClientClosedEventArgs(tcpClient.Client.RemoteEndPoint));
 			}
-
-			ChangeStatus(new ClientClosedEventArgs(tcpClient.Client.RemoteEndPoint));
-			tcpClient.Close();
+			catch (Exception)
+			{
+				// A failing client action or status handler, such as a send to a client that has
+				// gone, ends only this client; on the pool thread it would end the process.
+			}
+			finally
+			{
+				tcpClient.Close();
+			}
 		}
 
 		/// <summary>
@@ -124,9 +140,9 @@ namespace EmbeddedSensorCloud.Core.Server
 				throw new ArgumentNullException("IP cannot be null");
 			}
 
-			// Rejects both IPv4 and IPv6 "none" addresses, though the exception always reports the
-			// IPv4 form.
-			if (ip == IPAddress.None || ip == IPAddress.IPv6None)
+			// Rejects the IPv4 "none" address by value and the IPv6 one as the static instance,
+			// since its value :: is also IPv6Any; the exception always reports the IPv4 form.
+			if (ip.Equals(IPAddress.None) || ip == IPAddress.IPv6None)
 			{
 				throw new InvalidIPException(IPAddress.None.ToString(), "IP cannot be none");
 			}
@@ -160,6 +176,10 @@ namespace EmbeddedSensorCloud.Core.Server
 			}
 			catch (Exception e)
 			{
+				// The failed listener is released and dropped, so Listening stays false and Start
+				// can be called again.
+				listener.Stop();
+				listener = null;
 				throw new ServerException("Starting server failed", e);
 			}
 
