@@ -98,7 +98,6 @@ namespace EmbeddedSensorCloud.Core.Server
 					catch (Exception e)
 					{
 						ChangeStatus(new RequestParsingFailedEventArgs(e.ToString()));
-						tcpClient.Close();
 						return;
 					}
 					ChangeStatus(new RequestParsedEventArgs(request.Url));
