@@ -93,10 +93,15 @@ namespace EmbeddedSensorCloud.Tests
 						Assert.Equal(HttpStatusCode.InternalServerError, (await client.GetAsync("/Navi.html")).StatusCode);
 						Assert.Equal(HttpStatusCode.InternalServerError, (await client.GetAsync("/Navi/reload")).StatusCode);
 
-						// The timer wrote its first reading when the plug-in was loaded.
-						var newest = Regex.Match(await client.GetStringAsync("/GetTemperature"), @"<li><b>([0-9.: ]+):</b>");
-						Assert.True(newest.Success);
-						Assert.True(DateTime.ParseExact(newest.Groups[1].Value, "dd.MM.yyyy HH:mm:ss", CultureInfo.InvariantCulture) >= loading.AddSeconds(-1));
+						// The timer writes its first reading on a pool thread as the plug-in is loaded.
+						var watch = Stopwatch.StartNew();
+						Match newest;
+						while (!(newest = Regex.Match(await client.GetStringAsync("/GetTemperature"), @"<li><b>([0-9.: ]+):</b>")).Success
+							|| DateTime.ParseExact(newest.Groups[1].Value, "dd.MM.yyyy HH:mm:ss", CultureInfo.InvariantCulture) < loading.AddSeconds(-1))
+						{
+							Assert.True(watch.Elapsed < TimeSpan.FromSeconds(30), "No new reading.");
+							await Task.Delay(100);
+						}
 					}
 
 					console.StandardInput.WriteLine("bogus");
