@@ -82,7 +82,7 @@ namespace EmbeddedSensorCloud.Tests
 		public void PluginCommandReportsItsErrors()
 		{
 			var command = new PluginCommand(new PluginCore());
-			string plugin = Built.Assembly("006_EmbeddedSensorCloudPluginStaticF", "EmbeddedSensorCloud.Plugin.StaticFile");
+			string plugin = Built.Assembly("EmbeddedSensorCloud.Plugin.StaticFile", "EmbeddedSensorCloud.Plugin.StaticFile");
 			string notAssembly = Path.Combine(Built.NewFolder(), "plain.dll");
 			File.WriteAllText(notAssembly, "no assembly");
 

@@ -29,7 +29,7 @@ namespace EmbeddedSensorCloud.Tests
 				RedirectStandardOutput = true,
 				UseShellExecute = false
 			};
-			start.ArgumentList.Add(Built.Assembly("002_EmbeddedSensorCloudConsole", "EmbeddedSensorCloud.Console"));
+			start.ArgumentList.Add(Built.Assembly("EmbeddedSensorCloud.Console", "EmbeddedSensorCloud.Console"));
 			start.ArgumentList.Add(file);
 			// The Navigation plug-in finds no map file in this home folder.
 			start.Environment["HOME"] = Built.NewFolder();
@@ -74,9 +74,9 @@ namespace EmbeddedSensorCloud.Tests
 			using (var console = Start(
 				"logfile on " + log,
 				"server on 127.0.0.1 " + port,
-				"plugin load " + Built.Assembly("006_EmbeddedSensorCloudPluginStaticF", "EmbeddedSensorCloud.Plugin.StaticFile") + " " + www,
-				"plugin load " + Built.Assembly("005_EmbeddedSensorCloudPluginNavigat", "EmbeddedSensorCloud.Plugin.Navigation"),
-				"plugin load " + Built.Assembly("007_EmbeddedSensorCloudPluginTempera", "EmbeddedSensorCloud.Plugin.Temperature") + " " + TemperatureTests.Arguments))
+				"plugin load " + Built.Assembly("EmbeddedSensorCloud.Plugin.StaticFile", "EmbeddedSensorCloud.Plugin.StaticFile") + " " + www,
+				"plugin load " + Built.Assembly("EmbeddedSensorCloud.Plugin.Navigation", "EmbeddedSensorCloud.Plugin.Navigation"),
+				"plugin load " + Built.Assembly("EmbeddedSensorCloud.Plugin.Temperature", "EmbeddedSensorCloud.Plugin.Temperature") + " " + TemperatureTests.Arguments))
 			{
 				try
 				{

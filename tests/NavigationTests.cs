@@ -54,7 +54,7 @@ namespace EmbeddedSensorCloud.Tests
 			Environment.SetEnvironmentVariable("HOME", home);
 			try
 			{
-				IPlugin plugin = new PluginCore().AddPlugin(Built.Assembly("005_EmbeddedSensorCloudPluginNavigat", "EmbeddedSensorCloud.Plugin.Navigation")).Instance;
+				IPlugin plugin = new PluginCore().AddPlugin(Built.Assembly("EmbeddedSensorCloud.Plugin.Navigation", "EmbeddedSensorCloud.Plugin.Navigation")).Instance;
 
 				string prompt = Respond(plugin, "/Navi");
 				Assert.Contains("Enter a street to search for...", prompt);
