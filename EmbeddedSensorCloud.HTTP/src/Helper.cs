@@ -33,7 +33,7 @@ namespace EmbeddedSensorCloud.HTTP
 			return arguments;
 		}
 
-		internal static string TooUrlWithoutArguments(string url)
+		internal static string ToUrlWithoutArguments(string url)
 		{
 			int startArgumentsIndex = url.IndexOf('?');
 			if (startArgumentsIndex >= 0)

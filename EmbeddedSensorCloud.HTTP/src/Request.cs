@@ -34,7 +34,7 @@ namespace EmbeddedSensorCloud.HTTP
 				throw new Exception("Invalid http request line: " + startHTTPLine);
 			}
 			string httpMethod = httpLine[0].ToUpper();
-			string applicationUrl = Helper.TooUrlWithoutArguments(httpLine[1]);
+			string applicationUrl = Helper.ToUrlWithoutArguments(httpLine[1]);
 			Version httpVersion = Helper.ToHTTPVersion(httpLine[2]);
 
 			var headers = new Dictionary<string, string>();
