@@ -48,12 +48,12 @@ namespace EmbeddedSensorCloud.Core.Plugin
 				throw new FileNotFoundException("Plugin path must be an existing file");
 			}
 
-			Assembly pluginCore = null;
+			Assembly pluginAssembly = null;
 			try
 			{
 				var assemblyBytes = File.ReadAllBytes(path);
 				// Loading from bytes rather than the path leaves the file unlocked on disk.
-				pluginCore = System.Reflection.Assembly.Load(assemblyBytes);
+				pluginAssembly = System.Reflection.Assembly.Load(assemblyBytes);
 			}
 			catch (ArgumentException)
 			{
@@ -71,14 +71,14 @@ namespace EmbeddedSensorCloud.Core.Plugin
 
 			// Only the first non-abstract exported type implementing IPlugin is created; the
 			// method returns after it, and null if none matches.
-			var maybePlugin = pluginCore.GetExportedTypes().Where(A => !A.IsAbstract);
+			var maybePlugin = pluginAssembly.GetExportedTypes().Where(A => !A.IsAbstract);
 			foreach (var pluginType in maybePlugin)
 			{
 				var @interface = pluginType.GetInterface("IPlugin", false);
 
 				if (@interface != null)
 				{
-					var type = pluginCore.GetType(pluginType.ToString());
+					var type = pluginAssembly.GetType(pluginType.ToString());
 
 					// Check if plugin exist
 					foreach (var plugin in plugins)
@@ -91,8 +91,8 @@ namespace EmbeddedSensorCloud.Core.Plugin
 						}
 					}
 
-					var name = GetAssemblyTitle(pluginCore);
-					var version = pluginCore.GetName().Version;
+					var name = GetAssemblyTitle(pluginAssembly);
+					var version = pluginAssembly.GetName().Version;
 					IPlugin cPlugin = null;
 
 					// Create instance of plugin
