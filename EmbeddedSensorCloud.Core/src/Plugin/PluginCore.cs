@@ -78,14 +78,12 @@ namespace EmbeddedSensorCloud.Core.Plugin
 
 				if (@interface != null)
 				{
-					var type = pluginAssembly.GetType(pluginType.ToString());
-
 					// Check if plugin exist
 					foreach (var plugin in plugins)
 					{
 						// Duplicates are detected by full type name, so the same type loaded from
 						// another file is refused.
-						if (plugin.Type.FullName.Equals(type.FullName))
+						if (plugin.Type.FullName.Equals(pluginType.FullName))
 						{
 							throw new PluginExistingException(plugin.Name, plugin.Version);
 						}
@@ -102,16 +100,16 @@ namespace EmbeddedSensorCloud.Core.Plugin
 						// constructor is used.
 						if (args == null || !args.Any())
 						{
-							cPlugin = (IPlugin)Activator.CreateInstance(type);
+							cPlugin = (IPlugin)Activator.CreateInstance(pluginType);
 						}
 						else
 						{
-							cPlugin = (IPlugin) Activator.CreateInstance(type, args);
+							cPlugin = (IPlugin) Activator.CreateInstance(pluginType, args);
 						}
 					}
 					catch (Exception e)
 					{
-						throw new PluginActivationException("Plugin creation failed", e, path, name, version, type);
+						throw new PluginActivationException("Plugin creation failed", e, path, name, version, pluginType);
 					}
 
 					// Call the initialize-method for the plugin
@@ -127,7 +125,7 @@ namespace EmbeddedSensorCloud.Core.Plugin
 					}
 
 					// Create AvailablePlugin and return it
-					var availablePlugin = new AvailablePlugin(type, path, cPlugin, name, version);
+					var availablePlugin = new AvailablePlugin(pluginType, path, cPlugin, name, version);
 					lock (plugins) { plugins.Add(availablePlugin); }
 					return availablePlugin;
 				}
