@@ -85,10 +85,8 @@ namespace EmbeddedSensorCloud.Plugin.Temperature {
                 cmd.Prepare();
 
                 int affectedRows = 0, totalAffectedRows = 0;
-                float temp;
                 foreach (float tempVal in temperatureValues) {
-                    temp = (float)tempVal;
-                    cmd.Parameters["@temperature"].Value = temp;
+                    cmd.Parameters["@temperature"].Value = tempVal;
 
                     affectedRows = cmd.ExecuteNonQuery();
                     if (affectedRows > 0) {
