@@ -149,9 +149,9 @@ namespace EmbeddedSensorCloud.Plugin.Temperature {
         }
 
         private void Creator_OnTimerException(object sender, Exception e) {
-            // -1 is Timeout.Infinite, so after the first failed insert no more readings are
-            // recorded until Initialize is called again.
-            _CollectSensorData.Change(-1, 0);
+            // After the first failed insert no more readings are recorded until Initialize is
+            // called again.
+            _CollectSensorData.Change(Timeout.Infinite, 0);
         }
         #endregion
     }
