@@ -57,9 +57,7 @@ namespace EmbeddedSensorCloud.Plugin.Navigation
             // Existence is checked here, but the file is opened only when parsing starts.
             if (!File.Exists(filePath)) throw new FileNotFoundException();
 
-            var factory = new SaxParser(filePath, ignoreWhitespaces, isAsynchronous);
-
-            return factory;
+            return new SaxParser(filePath, ignoreWhitespaces, isAsynchronous);
         }
 
         public void StartParsing()
