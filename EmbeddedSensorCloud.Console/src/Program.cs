@@ -30,7 +30,7 @@ namespace EmbeddedSensorCloud.Console
             pluginCore = new PluginCore();
 
             serverCore = new ServerCore(clientListener_NewClient);
-            serverCore.ServerStatusChanged += ChangeLogState;
+            serverCore.ServerStatusChanged += LogServerStatus;
 
             System.Console.CancelKeyPress += Console_CancelKeyPress;
 
@@ -91,7 +91,7 @@ namespace EmbeddedSensorCloud.Console
             System.Console.Write("Command: ");
         }
 
-        private static void ChangeLogState(dynamic e)
+        private static void LogServerStatus(dynamic e)
         {
             string message = string.Empty;
 
@@ -209,7 +209,7 @@ namespace EmbeddedSensorCloud.Console
             // Every branch above assigns a response, so exactly one reply is sent per request.
             response.Send(stream);
 
-            ChangeLogState(new RespondedEventArgs());
+            LogServerStatus(new RespondedEventArgs());
         }
     }
 }
